@@ -52,7 +52,7 @@ namespace USBHelper.DeviceDetector
 
         protected override void WndProc(ref Message m)
         {
-            int wParam = m.WParam.ToInt32();
+            long wParam = m.WParam.ToInt64();
             if (m.Msg == WM_DEVICECHANGE && (wParam == DBT_DEVICEARRIVAL || wParam == DBT_DEVICEREMOVECOMPLETE))
             {
                 string[] storages = m_Storages;
